@@ -61,9 +61,9 @@ namespace Mery
         /// </summary>
         public int SaveToFile(string filePath, string text, EncodeType type)
         {
-            // Only UTF8_BOM gets an explicit preamble. GetBytes never emits one, so UTF16 types
-            // are saved without a BOM.
-            byte[] bom = type == EncodeType.UTF8_BOM ? Encoding.UTF8.GetPreamble() : new byte[0];
+            // UTF8_BOM and the UTF16 types get an explicit preamble, since GetBytes never emits
+            // one and LoadFromFile tells UTF-16 only by its BOM.
+            byte[] bom = type == EncodeType.UTF8_BOM || type == EncodeType.UTF16 || type == EncodeType.UTF16_BE ? GetEncoding(type).GetPreamble() : new byte[0];
 
             var bytes = GetEncoding(type).GetBytes(text);
 
@@ -207,7 +207,7 @@ namespace Mery
                                     return EncodeType.JIS;
                             }
                             // iso2022jp
-                            else if (ch == 'a')
+                            else if (ch == '(')
                             {
                                 ch = (char)bytes[wordpos + 2];
                                 if (ch == 'B' || ch == 'I' || ch == 'J')
@@ -523,10 +523,10 @@ namespace Mery
             //最後に残ったチェッカーが一つだったかでリターン（Asciiの場合ややこしくなるので除外）
             if (type == EncodeType.Ascii && 0 <= posUtf7 && 0 < utf7cnt) return EncodeType.UTF7;
             if (0 <= posUtf8 && 0 < utf8cnt) return EncodeType.UTF8;
-            // When counts tie, SJIS beats EUC, because EUC needs a strictly larger count than both
-            // SJIS and UTF-8.
-            if (0 <= posSjis && utf8cnt < sjiscnt) return EncodeType.ShiftJIS;
+            // When counts tie, SJIS beats EUC, because EUC, checked first, needs a strictly larger
+            // count than both SJIS and UTF-8.
             if (0 <= posEuc && sjiscnt < euccnt && utf8cnt < euccnt) return EncodeType.EUC;
+            if (0 <= posSjis && utf8cnt < sjiscnt) return EncodeType.ShiftJIS;
             return Encode.EncodeType.Ascii;
         }
 

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using Mery.DotNetLib;
 
 namespace Mery {
 	///////////////////////////////////////////////////////////////////////////
@@ -282,5 +285,203 @@ namespace Mery {
 		/// A single shared module slot, null until it is assigned.
 		/// </summary>
 		internal static DllModule module = null;
+
+		#region エディタから呼ばれる関数
+
+		/// <summary>
+		/// ラッパー自身のファイル名 (Plugins/Name.dll) から Plugins/Name/Name.dll を読み込み、
+		/// DllInstanceBase を継承したクラスのメソッドを DllModule の同名のハンドラに結び付けます
+		/// </summary>
+		public static void Attach(IntPtr hModule, string wrapDllPath) {
+			module = new DllModule();
+			module.m_WrapDllPath = wrapDllPath;
+			module.m_DllName = Path.GetFileNameWithoutExtension(wrapDllPath);
+			module.m_DllFolder = Path.Combine(Path.GetDirectoryName(wrapDllPath), module.m_DllName);
+			try {
+				AppDomain.CurrentDomain.AssemblyResolve += ResolveFromDllFolder;
+				module.m_Assembly = Assembly.LoadFrom(Path.Combine(module.m_DllFolder, module.m_DllName + ".dll"));
+				Type type = Array.Find(module.m_Assembly.GetExportedTypes(), t => t.IsSubclassOf(typeof(DllInstanceBase)));
+				if (type == null) throw new TypeLoadException(module.m_DllName + ".dll に DllInstanceBase を継承したクラスがありません");
+				module.m_Instance = Activator.CreateInstance(type);
+				foreach (FieldInfo field in typeof(DllModule).GetFields(BindingFlags.Instance | BindingFlags.NonPublic)) {
+					if (field.FieldType.IsSubclassOf(typeof(Delegate))) {
+						field.SetValue(module, Delegate.CreateDelegate(field.FieldType, module.m_Instance, field.Name, false, false));
+					}
+				}
+			} catch (Exception e) {
+				module.Clear();
+				module.m_InitializeErrorMessage = (e.InnerException ?? e).Message;
+				return;
+			}
+			Call(IntPtr.Zero, m => { if (m.OnDllAttach != null) m.OnDllAttach(hModule); return 0; });
+		}
+
+		private static Assembly ResolveFromDllFolder(object sender, ResolveEventArgs args) {
+			string path = Path.Combine(module.m_DllFolder, new AssemblyName(args.Name).Name + ".dll");
+			return File.Exists(path) ? Assembly.LoadFrom(path) : null;
+		}
+
+		public static void Detach(IntPtr hModule) {
+			Call(IntPtr.Zero, m => { if (m.OnDllDetach != null) m.OnDllDetach(hModule); return 0; });
+		}
+
+		public static String GetName() {
+			return Call(IntPtr.Zero, m => m.GetName != null ? m.GetName() : m.m_DllName);
+		}
+
+		public static String GetVersion() {
+			return Call(IntPtr.Zero, m => m.GetVersion != null ? m.GetVersion() : null);
+		}
+
+		public static String GetMenuText() {
+			return Call(IntPtr.Zero, m => m.GetMenuText != null ? m.GetMenuText() : GetName());
+		}
+
+		public static String GetTooltipText() {
+			return Call(IntPtr.Zero, m => m.GetTooltipText != null ? m.GetTooltipText() : null);
+		}
+
+		public static System.Drawing.Icon GetIcon(int width, int height) {
+			return Call(IntPtr.Zero, m => m.GetIcon != null ? (m.m_Icon = m.GetIcon(width, height)) : null);
+		}
+
+		public static String GetStatusMessage() {
+			return Call(IntPtr.Zero, m => m.m_ErrorMessage ?? m.m_InitializeErrorMessage ?? (m.GetStatusMessage != null ? m.GetStatusMessage() : null));
+		}
+
+		public static void OnCommand(IntPtr hWnd) {
+			Call(hWnd, m => { if (m.OnCommand != null) m.OnCommand(hWnd); return 0; });
+		}
+
+		public static bool QueryStatus(IntPtr hWnd, ref bool isChecked) {
+			bool check = isChecked;
+			bool enabled = Call(hWnd, m => m.QueryStatus != null ? m.QueryStatus(hWnd, ref check) : m.OnCommand != null);
+			isChecked = check;
+			return enabled;
+		}
+
+		public static bool QueryProperty(IntPtr hWnd) {
+			return Call(hWnd, m => m.QueryProperty != null ? m.QueryProperty(hWnd) : m.SetProperty != null);
+		}
+
+		public static void SetProperty(IntPtr hWnd) {
+			Call(hWnd, m => { if (m.SetProperty != null) m.SetProperty(hWnd); return 0; });
+		}
+
+		/// <summary>
+		/// 立っているイベントのビットごとに、そのハンドラを、なければ OnEvents を呼びます
+		/// </summary>
+		public static void OnEvents(IntPtr hWnd, uint nEvent, IntPtr lParam) {
+			Call(hWnd, m => {
+				for (int bit = 0; bit < 32; bit++) {
+					uint ev = 1u << bit;
+					if ((nEvent & ev) != 0 && !OnEvent(m, hWnd, ev, lParam) && m.OnEvents != null) m.OnEvents(hWnd, ev, lParam);
+				}
+				return 0;
+			});
+		}
+
+		private static bool OnEvent(DllModule m, IntPtr hWnd, uint ev, IntPtr lParam) {
+			switch (ev) {
+				case 0x1: if (m.OnCreate == null) return false; m.OnCreate(hWnd, lParam); return true;
+				case 0x2: if (m.OnClose == null) return false; m.OnClose(hWnd); return true;
+				case 0x4: if (m.OnCreateFrame == null) return false; m.OnCreateFrame(hWnd); return true;
+				case 0x8: if (m.OnCloseFrame == null) return false; m.OnCloseFrame(hWnd); return true;
+				case 0x10: if (m.OnSetFocus == null) return false; m.OnSetFocus(hWnd); return true;
+				case 0x20: if (m.OnKillFocus == null) return false; m.OnKillFocus(hWnd); return true;
+				case 0x40: if (m.OnFileOpened == null) return false; m.OnFileOpened(hWnd); return true;
+				case 0x80: if (m.OnFileSaved == null) return false; m.OnFileSaved(hWnd); return true;
+				case 0x100: if (m.OnModified == null) return false; m.OnModified(hWnd); return true;
+				case 0x200: if (m.OnCaretMoved == null) return false; m.OnCaretMoved(hWnd); return true;
+				case 0x400: if (m.OnScroll == null) return false; m.OnScroll(hWnd); return true;
+				case 0x800: if (m.OnSelChanged == null) return false; m.OnSelChanged(hWnd); return true;
+				case 0x1000: if (m.OnChanged == null) return false; m.OnChanged(hWnd); return true;
+				case 0x2000: if (m.OnChar == null) return false; m.OnChar(hWnd, (char)lParam); return true;
+				case 0x4000: if (m.OnModeChanged == null) return false; m.OnModeChanged(hWnd); return true;
+				case 0x8000: if (m.OnDocumentSelectChanged == null) return false; m.OnDocumentSelectChanged(hWnd); return true;
+				case 0x10000: if (m.OnDocumentClose == null) return false; m.OnDocumentClose(hWnd); return true;
+				case 0x20000: if (m.OnTabMoved == null) return false; m.OnTabMoved(hWnd); return true;
+				case 0x40000: if (m.OnCustomBarClosing == null) return false;
+					m.OnCustomBarClosing(hWnd, Marshal.ReadInt32(lParam, 0), Marshal.ReadInt32(lParam, 4), (uint)Marshal.ReadInt32(lParam, 8)); return true;
+				case 0x80000: if (m.OnCustomBarClosed == null) return false;
+					m.OnCustomBarClosed(hWnd, Marshal.ReadInt32(lParam, 0), Marshal.ReadInt32(lParam, 4), (uint)Marshal.ReadInt32(lParam, 8)); return true;
+				case 0x100000: if (m.OnToolBarClosed == null) return false; m.OnToolBarClosed(hWnd); return true;
+				case 0x200000: if (m.OnToolBarShow == null) return false; m.OnToolBarShow(hWnd); return true;
+				case 0x400000: if (m.OnIdle == null) return false; m.OnIdle(hWnd); return true;
+				case 0x800000: if (m.OnFileSaving == null) return false; m.OnFileSaving(hWnd); return true;
+				default: return false;
+			}
+		}
+
+		/// <summary>
+		/// PreTranslateMessage ハンドラの後、メッセージごとのハンドラに渡します
+		/// </summary>
+		/// <returns>ハンドラがメッセージを処理した場合は true</returns>
+		public static bool PreTranslateMessage(IntPtr hEditorWnd, IntPtr hWnd, uint message, IntPtr wParam, IntPtr lParam
+			, int time, int x, int y) {
+			return Call(hEditorWnd, m => {
+				if (m.PreTranslateMessage != null && m.PreTranslateMessage(hEditorWnd, hWnd, message, wParam, lParam, time, x, y)) return true;
+				int w = (int)(long)wParam, l = (int)(long)lParam;
+				int repeat = l & 0xFFFF, mx = (short)l, my = (short)(l >> 16);
+				bool alt = (l & 0x20000000) != 0, previous = (l & 0x40000000) != 0, convert = l < 0;
+				switch (message) {
+					case 0x100: return m.OnKeyDown != null && m.OnKeyDown(hEditorWnd, w, repeat, previous);
+					case 0x101: return m.OnKeyUp != null && m.OnKeyUp(hEditorWnd, w);
+					case 0x102: case 0x106: return m.OnPreTransChar != null && m.OnPreTransChar(hEditorWnd, (char)w, repeat, alt, previous, convert);
+					case 0x104: return m.OnSysKeyDown != null && m.OnSysKeyDown(hEditorWnd, w, repeat, alt, previous);
+					case 0x105: return m.OnSysKeyUp != null && m.OnSysKeyUp(hEditorWnd, w, alt);
+					case 0x113:
+						if (m.AutoTimerProcess != null && m.AutoTimerProcess(hWnd, (ushort)w)) return true;
+						if (m.OnTimer == null) return false;
+						m.OnTimer(hWnd, (ushort)w);
+						return true;
+					case 0x200: return m.OnMouseMove != null && m.OnMouseMove(hEditorWnd, w, mx, my);
+					case 0x201: return m.OnLButtonDown != null && m.OnLButtonDown(hEditorWnd, w, mx, my);
+					case 0x202: return m.OnLButtonUp != null && m.OnLButtonUp(hEditorWnd, w, mx, my);
+					case 0x203: return m.OnLButtonDblClk != null && m.OnLButtonDblClk(hEditorWnd, w, mx, my);
+					case 0x204: return m.OnRButtonDown != null && m.OnRButtonDown(hEditorWnd, w, mx, my);
+					case 0x205: return m.OnRButtonUp != null && m.OnRButtonUp(hEditorWnd, w, mx, my);
+					case 0x206: return m.OnRButtonDblClk != null && m.OnRButtonDblClk(hEditorWnd, w, mx, my);
+					case 0x20A: return m.OnMouseWheel != null && m.OnMouseWheel(hEditorWnd, w & 0xFFFF, (short)(w >> 16), mx, my);
+					case 0x286: return m.OnImeChar != null && m.OnImeChar(hEditorWnd, ((char)w).ToString());
+					default: return false;
+				}
+			});
+		}
+
+		/// <summary>
+		/// プラグインがエディタのウィンドウから受け取りたいメッセージの一覧
+		/// </summary>
+		public static List<uint> GetWndMsgList() {
+			return Call(IntPtr.Zero, m => {
+				if (m.GetWndMsgList == null) return null;
+				var list = new List<uint>();
+				m.GetWndMsgList(ref list);
+				return list;
+			});
+		}
+
+		public static IntPtr OnWndMsg(IntPtr hWnd, uint msg, UIntPtr wParam, IntPtr lParam, ref bool isContinue) {
+			bool next = isContinue;
+			IntPtr result = Call(hWnd, m => m.OnWndMsg != null ? m.OnWndMsg(hWnd, msg, wParam, lParam, ref next) : IntPtr.Zero);
+			isContinue = next;
+			return result;
+		}
+
+		/// <summary>
+		/// ハンドラを呼びます。例外が起きたらエラーを表示してプラグインを止めます
+		/// </summary>
+		private static unsafe T Call<T>(IntPtr hWnd, Func<DllModule, T> call) {
+			DllModule m = module;
+			if (m == null) return default(T);
+			try {
+				return call(m);
+			} catch (Exception e) {
+				m.ErrorMessage((HWND__*)hWnd, e);
+				return default(T);
+			}
+		}
+
+		#endregion
 	}
 }

@@ -126,9 +126,9 @@ namespace Mery.DotNetLib
             this.Ctrl = ctrl;
             this.Shift = shift;
             this.Alt = alt;
-            // The key is stored upper-cased so that text lookups and key-press matching agree,
-            // e.g. 'a' is stored as 'A'.
-            this.Key = char.ToUpper((char)key);
+            // The virtual-key code is stored as given; upper-casing it would turn VK_F1-VK_F11
+            // (0x70-0x7A) into 'P'-'Z'.
+            this.Key = (char)key;
         }
 
         /// <summary>
@@ -241,8 +241,8 @@ namespace Mery.DotNetLib
             // handler ran.
             foreach(KeyBind bind in KeyMap.Values )
             {
-                // Key was upper-cased by SetKey and SetCommand, so a lower-case keycode never
-                // matches a letter bind.
+                // SetCommand upper-cases letters, as their virtual-key codes are, so a lower-case
+                // keycode never matches a letter bind.
                 if (bind.Shift == shift && bind.Ctrl == ctrl && bind.Alt == alt && bind.Key == keycode && bind.BindProcess != null )
                 {
                     bind.BindProcess(hwnd, bind);
@@ -268,10 +268,12 @@ namespace Mery.DotNetLib
             if (wasEmpty)
                 return;
             XmlSerializer strser = new XmlSerializer(typeof(string));
+            reader.MoveToContent();
+            bool mapWasEmpty = reader.IsEmptyElement;
             reader.ReadStartElement("KeyMap");
             // Each pass reads one Name element followed by one Bind element; MoveToContent skips
             // whitespace so the EndElement check sees the closing KeyMap.
-            while( reader.NodeType != XmlNodeType.EndElement )
+            while( !mapWasEmpty && reader.NodeType != XmlNodeType.EndElement )
             {
                 reader.ReadStartElement("Name");
                 string name = (string)strser.Deserialize(reader);
@@ -292,6 +294,9 @@ namespace Mery.DotNetLib
 
                 reader.MoveToContent();
             }
+            if (!mapWasEmpty)
+                reader.ReadEndElement();
+            // The end of the wrapper element, so the caller goes on with what follows it.
             reader.ReadEndElement();
         }
 
