@@ -299,7 +299,7 @@ namespace Mery {
 			module.m_DllFolder = Path.Combine(Path.GetDirectoryName(wrapDllPath), module.m_DllName);
 			try {
 				AppDomain.CurrentDomain.AssemblyResolve += ResolveFromDllFolder;
-				module.m_Assembly = Assembly.LoadFrom(Path.Combine(module.m_DllFolder, module.m_DllName + ".dll"));
+				module.m_Assembly = Assembly.LoadFile(Path.GetFullPath(Path.Combine(module.m_DllFolder, module.m_DllName + ".dll")));
 				Type type = Array.Find(module.m_Assembly.GetExportedTypes(), t => t.IsSubclassOf(typeof(DllInstanceBase)));
 				if (type == null) throw new TypeLoadException(module.m_DllName + ".dll に DllInstanceBase を継承したクラスがありません");
 				module.m_Instance = Activator.CreateInstance(type);

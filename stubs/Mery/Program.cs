@@ -33,7 +33,9 @@ namespace Mery.Standin {
 
 			var plugins = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Plugins");
 			if (Directory.Exists(plugins)) {
-				foreach (var path in Directory.GetFiles(plugins, "*.dll")) {
+				var paths = Directory.GetFiles(plugins, "*.dll");
+				Array.Sort(paths, StringComparer.Ordinal);
+				foreach (var path in paths) {
 					editor.Plugins.Add(new Plugin(path, (IntPtr)(0x10000000 + editor.Plugins.Count * 0x100000)));
 				}
 			}
@@ -48,7 +50,7 @@ namespace Mery.Standin {
 			}) { IsBackground = true }.Start();
 
 			for (;;) {
-				PumpTimers();
+				PumpTimers(editor);
 				string line;
 				if (lines.IsCompleted) break;
 				if (!lines.TryTake(out line, 10)) continue;
@@ -63,7 +65,7 @@ namespace Mery.Standin {
 		/// <summary>
 		/// Hands each due timer to the plug-ins as WM_TIMER, as the editor's message loop does.
 		/// </summary>
-		private static void PumpTimers() {
+		public static void PumpTimers(EditorWindow editor) {
 			MSG msg;
 			while (PeekMessage(out msg, IntPtr.Zero, 0, 0, 1 /* PM_REMOVE */)) {
 				foreach (var plugin in editor.Plugins.ToArray()) {
