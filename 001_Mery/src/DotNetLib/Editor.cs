@@ -901,7 +901,7 @@ namespace Mery.DotNetLib {
 			if (info.SelectType != SEL_TYPE.NONE) {
 				Select(info.Begin.x, info.Begin.y, info.End.x, info.End.y, false, info.SelectType);
 			} else {
-				SetCaretPos(info.Begin, true);
+				SetCaretPos(info.Begin, false);
 			}
 			SetScrollPos(info.Scroll.x, info.Scroll.y);
 		}
@@ -1710,10 +1710,10 @@ namespace Mery.DotNetLib {
             var hasMatch = false;
             for (; ; ) {
                 hasMatch = SendMessage(hwnd, (uint)MESSEAGE_CODE.ME_MATCH_REGEX, IntPtr.Zero, ref info) != IntPtr.Zero;
-                // Stop on no match, or when the input is shorter than the result space minus one.
+                // Stop on no match, or when the result is shorter than the result space minus one.
                 // Otherwise the result may be cut off, so the space is doubled and the call
                 // repeated; for example, 1024 becomes 2048.
-                if (!hasMatch || info.text.Length < info.cchResult - 1) break;
+                if (!hasMatch || info.result.Length < info.cchResult - 1) break;
                 // バッファが足りない可能性があるので、バッファを増やして再トライ
                 buf.EnsureCapacity(buf.Capacity * 2);
                 buf.Length = buf.Capacity;
