@@ -299,7 +299,9 @@ namespace Mery {
 			module.m_DllFolder = Path.Combine(Path.GetDirectoryName(wrapDllPath), module.m_DllName);
 			try {
 				AppDomain.CurrentDomain.AssemblyResolve += ResolveFromDllFolder;
-				module.m_Assembly = Assembly.LoadFile(Path.GetFullPath(Path.Combine(module.m_DllFolder, module.m_DllName + ".dll")));
+				string dllPath = Path.GetFullPath(Path.Combine(module.m_DllFolder, module.m_DllName + ".dll"));
+				if (!File.Exists(dllPath)) throw new FileNotFoundException(dllPath + " が見つかりません", dllPath);
+				module.m_Assembly = Assembly.LoadFile(dllPath);
 				Type type = Array.Find(module.m_Assembly.GetExportedTypes(), t => t.IsSubclassOf(typeof(DllInstanceBase)));
 				if (type == null) throw new TypeLoadException(module.m_DllName + ".dll に DllInstanceBase を継承したクラスがありません");
 				module.m_Instance = Activator.CreateInstance(type);
