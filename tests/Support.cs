@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Threading;
 using Mery.Standin;
 
@@ -41,24 +40,12 @@ namespace Mery.Tests {
 			for (var end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end; Thread.Sleep(10)) Program.PumpTimers(editor);
 		}
 
-		[StructLayout(LayoutKind.Sequential)]
-		public struct MSG {
-			public IntPtr hwnd;
-			public uint message;
-			public IntPtr wParam, lParam;
-			public uint time;
-			public int x, y, lPrivate;
-		}
-
-		[DllImport("User32.dll", EntryPoint = "PeekMessageW")]
-		public static extern bool PeekMessage(out MSG msg, IntPtr hWnd, uint min, uint max, uint remove);
-
 		/// <summary>The ids of the WM_TIMER messages that come due for hWnd within ms</summary>
 		public static List<ushort> Timers(IntPtr hWnd, int ms) {
 			var ids = new List<ushort>();
-			MSG msg;
+			Program.MSG msg;
 			for (var end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end; Thread.Sleep(10))
-				while (PeekMessage(out msg, hWnd, 0, 0, 1)) ids.Add((ushort)(long)msg.wParam);
+				while (Program.PeekMessage(out msg, hWnd, 0, 0, 1)) ids.Add((ushort)(long)msg.wParam);
 			return ids;
 		}
 	}

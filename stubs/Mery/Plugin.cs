@@ -8,10 +8,8 @@ namespace Mery.Standin {
 	public class Plugin {
 		private readonly Type wrapper;
 		public readonly IntPtr Module;
-		public readonly string Path;
 
 		public Plugin(string wrapDllPath, IntPtr hModule) {
-			Path = wrapDllPath;
 			Module = hModule;
 			wrapper = Assembly.LoadFile(System.IO.Path.GetFullPath(wrapDllPath)).GetType("Mery.DllWrapper");
 			Call("Attach", hModule, wrapDllPath);

@@ -10,7 +10,7 @@ using System.Threading;
 namespace Mery.Standin {
 	public static class Program {
 		[StructLayout(LayoutKind.Sequential)]
-		private struct MSG {
+		public struct MSG {
 			public IntPtr hwnd;
 			public uint message;
 			public IntPtr wParam, lParam;
@@ -19,7 +19,7 @@ namespace Mery.Standin {
 		}
 
 		[DllImport("User32.dll", EntryPoint = "PeekMessageW")]
-		private static extern bool PeekMessage(out MSG msg, IntPtr hWnd, uint min, uint max, uint remove);
+		public static extern bool PeekMessage(out MSG msg, IntPtr hWnd, uint min, uint max, uint remove);
 
 		private static EditorWindow editor;
 		private static readonly EditorWindow.WndProc helperProc = HelperProc;
