@@ -298,6 +298,8 @@ namespace Mery {
 			module.m_DllName = Path.GetFileNameWithoutExtension(wrapDllPath);
 			module.m_DllFolder = Path.Combine(Path.GetDirectoryName(wrapDllPath), module.m_DllName);
 			try {
+				// 同じラッパーで Attach が繰り返されても、登録は一つだけにします
+				AppDomain.CurrentDomain.AssemblyResolve -= ResolveFromDllFolder;
 				AppDomain.CurrentDomain.AssemblyResolve += ResolveFromDllFolder;
 				string dllPath = Path.GetFullPath(Path.Combine(module.m_DllFolder, module.m_DllName + ".dll"));
 				if (!File.Exists(dllPath)) throw new FileNotFoundException(dllPath + " が見つかりません", dllPath);
