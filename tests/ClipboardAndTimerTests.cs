@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using Mery.DotNetLib;
 using Mery.Standin;
 using Xunit;
@@ -16,6 +17,24 @@ namespace Mery.Tests {
 			clipboard.SetText("plain");
 			Assert.False(clipboard.IsBoxing());
 			Assert.Equal("plain", new Clipboard().GetText());
+		}
+
+		[DllImport("User32.dll")] static extern bool OpenClipboard(IntPtr hWndOwner);
+		[DllImport("User32.dll")] static extern bool EmptyClipboard();
+		[DllImport("User32.dll")] static extern IntPtr SetClipboardData(uint format, IntPtr hMem);
+		[DllImport("User32.dll")] static extern bool CloseClipboard();
+		[DllImport("User32.dll", CharSet = CharSet.Unicode)] static extern uint RegisterClipboardFormatW(string formatName);
+
+		[Fact]
+		public void Clipboard_BoxMarkerOfAnotherEditor_TextIsTheUnicodeText() {
+			Assert.True(OpenClipboard(IntPtr.Zero));
+			EmptyClipboard();
+			SetClipboardData(13, Marshal.StringToHGlobalUni("a\nb")); // CF_UNICODETEXT
+			SetClipboardData(RegisterClipboardFormatW("MSDEVColumnSelect"), Marshal.StringToHGlobalUni(""));
+			CloseClipboard();
+			var clipboard = new Clipboard();
+			Assert.True(clipboard.IsBoxing());
+			Assert.Equal("a\nb", clipboard.GetText());
 		}
 
 		[Fact]

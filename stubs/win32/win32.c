@@ -328,7 +328,7 @@ int MessageBoxW(HWND hwnd, const WCHAR *text, const WCHAR *caption, uint32_t typ
 	return 1;
 }
 
-/* clipboard: one handle per format until EmptyClipboard; the data stays the caller's memory */
+/* clipboard: one handle per format; as on Windows, the clipboard owns the data set and frees it when emptied */
 static struct { uint32_t format; void *data; } clips[MAX_ITEMS];
 static int clip_count, clip_open;
 static WCHAR format_names[MAX_ITEMS][MAX_NAME];
@@ -349,7 +349,7 @@ int CloseClipboard(void) {
 
 int EmptyClipboard(void) {
 	if (!clip_open) return 0;
-	clip_count = 0;
+	while (clip_count > 0) free(clips[--clip_count].data);
 	return 1;
 }
 

@@ -49,7 +49,7 @@ namespace Mery.DotNetLib
 		/// <returns>
 		/// 関数が成功すると格納したクリップボードデータのフォーマット名のバイト数、失敗すると0が返る
 		/// </returns>
-		[DllImport("User32.dll", EntryPoint="_GetClipboardFormatName")]
+		[DllImport("User32.dll", EntryPoint="GetClipboardFormatNameW", CharSet=CharSet.Unicode)]
 		private static extern int _GetClipboardFormatName(uint format, StringBuilder formatName, int maxCount);
 
 		/// <summary>
@@ -200,19 +200,19 @@ namespace Mery.DotNetLib
 				IntPtr clipbordDataHandle;
 				try
 				{
-					// The box formats are checked first, and their data is read as UTF-16 in the
-					// same way as CF_UNICODETEXT.
-					if(IsClipboardFormatAvailable(CF_BOXTEXT_MSDEV))
+					// CF_UNICODETEXT is checked first, since other editors may store only an empty
+					// marker under a box format; box data is read as UTF-16 only without it.
+					if(IsClipboardFormatAvailable(CF_UNICODETEXT))
+					{
+						clipbordDataHandle = GetClipboardData(CF_UNICODETEXT);
+					}
+					else if(IsClipboardFormatAvailable(CF_BOXTEXT_MSDEV))
 					{
 						clipbordDataHandle = GetClipboardData(CF_BOXTEXT_MSDEV);
 					}
 					else if(IsClipboardFormatAvailable(CF_BOXTEXT_TEDIT))
 					{
 						clipbordDataHandle = GetClipboardData(CF_BOXTEXT_TEDIT);
-					}
-					else if(IsClipboardFormatAvailable(CF_UNICODETEXT))
-					{
-						clipbordDataHandle = GetClipboardData(CF_UNICODETEXT);
 					}
 					else
 					{
@@ -265,8 +265,8 @@ namespace Mery.DotNetLib
 						return;
 					}
 
-					// The same HGLOBAL is passed to both SetClipboardData calls, so after the
-					// first call the system owns this block.
+					// The system owns each block given to SetClipboardData, so every format gets
+					// its own copy of the text.
 					IntPtr clipboardData = Marshal.StringToHGlobalUni(text);
 
 					if(clipboardData == IntPtr.Zero)
@@ -279,7 +279,7 @@ namespace Mery.DotNetLib
 					{
 						// Only the MSDEV box format is written, and it is set alongside plain
 						// Unicode text so other applications can still paste.
-						SetClipboardData(CF_BOXTEXT_MSDEV, clipboardData);
+						SetClipboardData(CF_BOXTEXT_MSDEV, Marshal.StringToHGlobalUni(text));
 					}
 					SetClipboardData(CF_UNICODETEXT, clipboardData);
 				}

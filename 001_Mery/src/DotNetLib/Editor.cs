@@ -772,7 +772,7 @@ namespace Mery.DotNetLib {
 			// Changes the control's style before reparenting, so the control is drawn clipped
 			// inside the editor window.
 			var style = GetWindowLong(control.Handle, (int)GWL_INDEX.STYLE);
-			style |= (uint)(WINDOW_STYLE.POPUP | WINDOW_STYLE.CHILD);
+			style = style & ~(uint)WINDOW_STYLE.POPUP | (uint)WINDOW_STYLE.CHILD;
 			style |= (uint)(WINDOW_STYLE.CLIPSIBLINGS | WINDOW_STYLE.CLIPCHILDREN);
 			SetWindowLong(control.Handle, (int)GWL_INDEX.STYLE, style);
 			SetParent(control.Handle, hwnd);
