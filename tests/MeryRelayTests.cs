@@ -56,6 +56,18 @@ namespace Mery.Tests {
 		}
 
 		[Fact]
+		public void DocumentClose_SameFileRelayedTwice_ClosesBothHelpers() {
+			var path = Support.TempFile("a");
+			var a = Relay(path);
+			var b = Relay(path);
+			editor.CloseDocument(1);
+			editor.CloseDocument(0);
+			Support.Pump(editor, 300);
+			Assert.Contains(a, Support.Closed);
+			Assert.Contains(b, Support.Closed);
+		}
+
+		[Fact]
 		public void EditorClose_ClosesEveryRemainingHelper() {
 			var a = Relay(Support.TempFile("a"));
 			var b = Relay(Support.TempFile("b"));

@@ -85,18 +85,18 @@ namespace Mery
 				{
 					try
 					{
+						TargetInfo info = new TargetInfo();
 						using (StreamReader reader = new StreamReader(BeginPath))
 						{
-							TargetInfo info = new TargetInfo();
 							info.Path = reader.ReadLine();
 							// ReadToEnd takes everything after the first line. long.Parse accepts
-							// surrounding whitespace, so a trailing line break is fine. Entries
-							// are added only when both values parse, and the file is deleted only
-							// after that.
+							// surrounding whitespace, so a trailing line break is fine. The entry
+							// is added only when both values parse and the file is deleted, so a
+							// retry does not add it twice.
 							info.Handle = (IntPtr)long.Parse(reader.ReadToEnd());
-							Targets.Add(info);
 						}
 						File.Delete(BeginPath);
+						Targets.Add(info);
 					}
 					catch
 					{
@@ -122,7 +122,7 @@ namespace Mery
 				foreach (TargetInfo it in Targets)
 				{
 					// Keys are uppercased so that path matching ignores case.
-					TargetDic.Add(it.Path.ToUpper(), it);
+					TargetDic[it.Path.ToUpper()] = it;
 				}
 				//Mery 内に存在している場合は対象から外す
 				Editor editor = new Editor(hWnd);
@@ -143,15 +143,14 @@ namespace Mery
 				//残っているものは開始情報リストから削除してウィンドウを閉じる
 				foreach (TargetInfo it in TargetDic.Values)
 				{
-					for (int i = 0; i < Targets.Count; i++)
+					for (int i = Targets.Count - 1; i >= 0; i--)
 					{
-						// Compares references, so only the exact entry left over is removed and
-						// closed.
-						if (Targets[i] == it)
+						// Compares paths, so every entry of a file relayed more than once is
+						// removed and closed.
+						if (Targets[i].Path.ToUpper() == it.Path.ToUpper())
 						{
+							SendMessage(Targets[i].Handle, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
 							Targets.RemoveAt(i);
-							SendMessage(it.Handle, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
-							break;
 						}
 					}
 				}
