@@ -22,7 +22,7 @@ namespace Mery.DotNetLib {
         /// </summary>
         static int POS_VIEW = 0;
 		static int POS_LOGICAL = 1;
-		static int POS_DEVELOP = 2;
+		static int POS_DEVICE = 2;
 		/// <summary>
 		/// Starting capacity of the shared buffer. Getters that detect a full buffer grow it on
 		/// demand.
@@ -1020,7 +1020,7 @@ namespace Mery.DotNetLib {
 		}
 		public Point GetCaretPosOfScreen() {
 			var pos = new Point();
-			SendMessage(hwnd, (uint)MESSEAGE_CODE.ME_GET_CARET_POS, (IntPtr)POS_DEVELOP, ref pos);
+			SendMessage(hwnd, (uint)MESSEAGE_CODE.ME_GET_CARET_POS, (IntPtr)POS_DEVICE, ref pos);
 			return pos;
 		}
 
@@ -1060,8 +1060,7 @@ namespace Mery.DotNetLib {
         public Point GetScrollPos() {
             var pos = new Point();
             SendMessage(hwnd, (uint)MESSEAGE_CODE.ME_GET_SCROLL_POS, IntPtr.Zero, ref pos);
-            // Returns a fresh copy of the point the editor filled.
-            return new Point(pos.x, pos.y);
+            return pos;
         }
 
 		/// <summary>
@@ -1165,9 +1164,9 @@ namespace Mery.DotNetLib {
 			if (buf.Length == buf.Capacity - 1) {
 				// A zero-size query returns the needed size. That size is kept and sent as the
 				// capacity on the retry.
-				var save = (uint)SendMessage(hwnd, (uint)MESSEAGE_CODE.ME_GET_SEL_TEXT, IntPtr.Zero, IntPtr.Zero);
-				buf.EnsureCapacity((int)SendMessage(hwnd, (uint)MESSEAGE_CODE.ME_GET_SEL_TEXT, IntPtr.Zero, IntPtr.Zero));
-				SendMessage(hwnd, (uint)MESSEAGE_CODE.ME_GET_SEL_TEXT, (IntPtr)save, buf);
+				var size = (uint)SendMessage(hwnd, (uint)MESSEAGE_CODE.ME_GET_SEL_TEXT, IntPtr.Zero, IntPtr.Zero);
+				buf.EnsureCapacity((int)size);
+				SendMessage(hwnd, (uint)MESSEAGE_CODE.ME_GET_SEL_TEXT, (IntPtr)size, buf);
 			}
 			return buf.ToString();
 		}
@@ -1856,8 +1855,7 @@ namespace Mery.DotNetLib {
                 // inside the bar.
                 style &= 0x7F30FFFF;
                 style |= (uint)(WINDOW_STYLE.CLIPSIBLINGS | WINDOW_STYLE.CLIPCHILDREN);
-                // 0x40000000 is CHILD.
-                if (isChild) style |= 0x40000000;
+                if (isChild) style |= (uint)WINDOW_STYLE.CHILD;
                 SetWindowLong(hWnd, (int)GWL_INDEX.STYLE, style);
             }
             var barID = CustomBarOpen(hWnd, title, pos);
